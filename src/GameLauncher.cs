@@ -1,0 +1,131 @@
+using System;
+using System.IO.Compression;
+using System.Windows;
+
+
+namespace GameLauncher
+{
+    /// <summary>Simple version class to make it easy to compare versions and see if an update is required.</summary>
+    struct Version
+    {
+        public short major2;
+        public short minor2;
+        public short subMinor2;
+
+        internal static Version zero = new Version(0, 0, 0);
+
+        internal Version(short _major, short _minor, short _subMinor)
+        {
+            major2 = _major;
+            minor2 = _minor;
+            subMinor2 = _subMinor;
+        }
+        internal Version(string _version)
+        {
+            // Needs at least three dot-separated parts, each a whole number within short range:
+            // "1.2.3" gives 1, 2, 3; "1.2" throws IndexOutOfRangeException, "1.40000.0" throws
+            // OverflowException, and any fourth part is ignored.
+            string[] versionStrings = _version.Split('.');
+            major2 = short.Parse(versionStrings[0]);
+            minor2 = short.Parse(versionStrings[1]);
+            subMinor2 = short.Parse(versionStrings[2]);
+        }
+        /// <summary>
+        /// Reports any difference, not which side is newer, so a published version lower than the
+        /// installed one still counts as different.
+        /// </summary>
+        internal bool IsDifferentThan(Version _otherVersion)
+        {
+            if (major2 != _otherVersion.major2)
+                return true;
+            else if (minor2 != _otherVersion.minor2)
+                return true;
+            else if (subMinor2 != _otherVersion.subMinor2)
+                return true;
+            else
+                return false;
+        }
+
+        public override string ToString()
+        {
+            return $"{major2}.{minor2}.{subMinor2}";
+        }
+    }
+
+    struct OldVersion
+    {
+        public short major2;
+        public short minor2;
+        public short subMinor2;
+
+        internal static OldVersion zero = new OldVersion(0, 0, 0);
+
+        internal OldVersion(short _major, short _minor, short _subMinor)
+        {
+            major2 = _major;
+            minor2 = _minor;
+            subMinor2 = _subMinor;
+        }
+        internal OldVersion(string _version)
+        {
+            // Same parsing rules as Version: three parts within short range, extra parts ignored.
+            string[] versionStrings = _version.Split('.');
+            major2 = short.Parse(versionStrings[0]);
+            minor2 = short.Parse(versionStrings[1]);
+            subMinor2 = short.Parse(versionStrings[2]);
+        }
+        internal bool IsDifferentThan(OldVersion _otherVersion)
+        {
+            if (major2 != _otherVersion.major2)
+                return true;
+            else if (minor2 != _otherVersion.minor2)
+                return true;
+            else if (subMinor2 != _otherVersion.subMinor2)
+                return true;
+            else
+                return false;
+        }
+
+        public override string ToString()
+        {
+            return $"{major2}.{minor2}.{subMinor2}";
+        }
+    }
+    struct Changes
+    {
+        public string major;
+
+        internal static Changes zero = new Changes("");
+
+        internal Changes(string _major)
+        {
+            major = _major;
+        }
+        /// <summary>
+        /// String equality is ordinal and case-sensitive, so notes differing only in case or
+        /// whitespace count as different.
+        /// </summary>
+        internal bool IsDifferentThan(Changes _changesVersion)
+        {
+            if (major != _changesVersion.major)
+                return true;
+            else
+                return false;
+        }
+
+        public override string ToString()
+        {
+            return $"{major}";
+        }
+    }
+
+
+    enum LauncherStatus
+    {
+        ready,
+        failed,
+        downloadingGame,
+        downloadingUpdate,
+        downloadingMinimap
+    }
+}
