@@ -382,6 +382,11 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
+
                 Version _versionOnline = (Version)e.UserState;
                 string onlineVersion = _versionOnline.ToString();
                 gameZip = Path.Combine(rootPath, "build_" + onlineVersion + ".zip");
@@ -453,6 +458,11 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
+
                 string onlineVersion = Global.onlineVersion.ToString();
                 modulesZip = Path.Combine(rootPath, "modules_build_" + onlineVersion + ".zip");
 
@@ -532,6 +542,11 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
+
                 string onlineVersion = Global.onlineVersion.ToString();
                 data_no_thingsZip = Path.Combine(rootPath, "data_no_things_build_" + onlineVersion + ".zip");
 
@@ -579,6 +594,11 @@ namespace GameLauncher
         {
             try
             {
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
+
                 string onlineVersion = Global.onlineVersion.ToString();
                 dataThingsZip = Path.Combine(rootPath, "data_things_build_" + onlineVersion + ".zip");
 
