@@ -221,8 +221,6 @@ namespace GameLauncher
 
                         modulesZip = Path.Combine(rootPath, $"modules_build_{_onlineVersion.ToString()}.zip");
 
-                        versionWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesVersionCompletedCallback);
-                        versionWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/Version.txt"), versionFile, _onlineVersion);
                         Global.onlineVersion = _onlineVersion.ToString();
 
                         changesWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesCompletedCallback);
@@ -252,8 +250,6 @@ namespace GameLauncher
 
                         data_no_thingsZip = Path.Combine(rootPath, $"data_no_things_build_{_onlineVersion.ToString()}.zip");
 
-                        versionWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesVersionCompletedCallback);
-                        versionWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/Version.txt"), versionFile, _onlineVersion);
                         Global.onlineVersion = _onlineVersion.ToString();
 
                         changesWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesCompletedCallback);
@@ -283,8 +279,6 @@ namespace GameLauncher
 
                         dataThingsZip = Path.Combine(rootPath, $"data_things_build_{_onlineVersion.ToString()}.zip");
 
-                        versionWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesVersionCompletedCallback);
-                        versionWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/Version.txt"), versionFile, _onlineVersion);
                         Global.onlineVersion = _onlineVersion.ToString();
 
                         changesWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadChangesCompletedCallback);
@@ -484,6 +478,8 @@ namespace GameLauncher
 
                     Status = LauncherStatus.ready;
                 }
+
+                DownloadChangesVersionCompletedCallback(sender, e);
             }
             catch (Exception ex)
             {
@@ -582,6 +578,8 @@ namespace GameLauncher
                     }
                     Status = LauncherStatus.ready;
                 }
+
+                DownloadChangesVersionCompletedCallback(sender, e);
             }
             catch (Exception ex)
             {
@@ -618,6 +616,8 @@ namespace GameLauncher
                     }
                     Status = LauncherStatus.ready;
                 }
+
+                DownloadChangesVersionCompletedCallback(sender, e);
             }
             catch (Exception ex)
             {
