@@ -143,7 +143,7 @@ namespace GameLauncher
                 Version localVersion = new Version(File.ReadAllText(versionFile));
                 VersionText.Text = localVersion.ToString();
 
-                OldVersion localOldVersion = new OldVersion(File.ReadAllText(oldversionFile));
+                OldVersion localOldVersion = File.Exists(oldversionFile) ? new OldVersion(File.ReadAllText(oldversionFile)) : OldVersion.zero;
 
                 OldVersion localReadOldVersion = new OldVersion(File.ReadAllText(versionFile));
 
