@@ -190,6 +190,7 @@ namespace GameLauncher
         {
             try
             {
+                stopwatch.Restart();
                 WebClient versionWeb = new WebClient();
                 WebClient changesWeb = new WebClient();
                 WebClient modulesWeb = new WebClient();
@@ -673,7 +674,7 @@ namespace GameLauncher
             minimapZip = Path.Combine(rootPath, "minimap.zip");
             changesWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadMinimapCompletedCallback);
             changesWeb.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
-            stopwatch.Start();
+            stopwatch.Restart();
             changesWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/minimap/minimap.zip"), minimapZip);
         }
 
