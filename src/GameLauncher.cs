@@ -8,17 +8,17 @@ namespace GameLauncher
     /// <summary>Simple version class to make it easy to compare versions and see if an update is required.</summary>
     struct Version
     {
-        public short major2;
-        public short minor2;
-        public short subMinor2;
+        public short major;
+        public short minor;
+        public short subMinor;
 
         internal static Version zero = new Version(0, 0, 0);
 
         internal Version(short _major, short _minor, short _subMinor)
         {
-            major2 = _major;
-            minor2 = _minor;
-            subMinor2 = _subMinor;
+            major = _major;
+            minor = _minor;
+            subMinor = _subMinor;
         }
         internal Version(string _version)
         {
@@ -26,9 +26,9 @@ namespace GameLauncher
             // "1.2.3" gives 1, 2, 3; "1.2" throws IndexOutOfRangeException, "1.40000.0" throws
             // OverflowException, and any fourth part is ignored.
             string[] versionStrings = _version.Split('.');
-            major2 = short.Parse(versionStrings[0]);
-            minor2 = short.Parse(versionStrings[1]);
-            subMinor2 = short.Parse(versionStrings[2]);
+            major = short.Parse(versionStrings[0]);
+            minor = short.Parse(versionStrings[1]);
+            subMinor = short.Parse(versionStrings[2]);
         }
         /// <summary>
         /// Reports any difference, not which side is newer, so a published version lower than the
@@ -36,11 +36,11 @@ namespace GameLauncher
         /// </summary>
         internal bool IsDifferentThan(Version _otherVersion)
         {
-            if (major2 != _otherVersion.major2)
+            if (major != _otherVersion.major)
                 return true;
-            else if (minor2 != _otherVersion.minor2)
+            else if (minor != _otherVersion.minor)
                 return true;
-            else if (subMinor2 != _otherVersion.subMinor2)
+            else if (subMinor != _otherVersion.subMinor)
                 return true;
             else
                 return false;
@@ -48,39 +48,39 @@ namespace GameLauncher
 
         public override string ToString()
         {
-            return $"{major2}.{minor2}.{subMinor2}";
+            return $"{major}.{minor}.{subMinor}";
         }
     }
 
     struct OldVersion
     {
-        public short major2;
-        public short minor2;
-        public short subMinor2;
+        public short major;
+        public short minor;
+        public short subMinor;
 
         internal static OldVersion zero = new OldVersion(0, 0, 0);
 
         internal OldVersion(short _major, short _minor, short _subMinor)
         {
-            major2 = _major;
-            minor2 = _minor;
-            subMinor2 = _subMinor;
+            major = _major;
+            minor = _minor;
+            subMinor = _subMinor;
         }
         internal OldVersion(string _version)
         {
             // Same parsing rules as Version: three parts within short range, extra parts ignored.
             string[] versionStrings = _version.Split('.');
-            major2 = short.Parse(versionStrings[0]);
-            minor2 = short.Parse(versionStrings[1]);
-            subMinor2 = short.Parse(versionStrings[2]);
+            major = short.Parse(versionStrings[0]);
+            minor = short.Parse(versionStrings[1]);
+            subMinor = short.Parse(versionStrings[2]);
         }
         internal bool IsDifferentThan(OldVersion _otherVersion)
         {
-            if (major2 != _otherVersion.major2)
+            if (major != _otherVersion.major)
                 return true;
-            else if (minor2 != _otherVersion.minor2)
+            else if (minor != _otherVersion.minor)
                 return true;
-            else if (subMinor2 != _otherVersion.subMinor2)
+            else if (subMinor != _otherVersion.subMinor)
                 return true;
             else
                 return false;
@@ -88,7 +88,7 @@ namespace GameLauncher
 
         public override string ToString()
         {
-            return $"{major2}.{minor2}.{subMinor2}";
+            return $"{major}.{minor}.{subMinor}";
         }
     }
     struct Changes
