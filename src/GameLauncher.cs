@@ -93,13 +93,13 @@ namespace GameLauncher
     }
     struct Changes
     {
-        public string major;
+        public string changes;
 
         internal static Changes zero = new Changes("");
 
-        internal Changes(string _major)
+        internal Changes(string _changes)
         {
-            major = _major;
+            changes = _changes;
         }
         /// <summary>
         /// String equality is ordinal and case-sensitive, so notes differing only in case or
@@ -107,7 +107,7 @@ namespace GameLauncher
         /// </summary>
         internal bool IsDifferentThan(Changes _changesVersion)
         {
-            if (major != _changesVersion.major)
+            if (changes != _changesVersion.changes)
                 return true;
             else
                 return false;
@@ -115,7 +115,7 @@ namespace GameLauncher
 
         public override string ToString()
         {
-            return $"{major}";
+            return $"{changes}";
         }
     }
 
