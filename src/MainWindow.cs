@@ -154,12 +154,12 @@ namespace GameLauncher
                     WebClient versionWeb = new WebClient();
 
                     Version onlineVersion = new Version(versionWeb.DownloadString("https://game.example/upload/updater/Version.txt"));
-                    WebClient changesWeb = new WebClient();
-
-                    OldVersion onlineOldVersion = new OldVersion(changesWeb.DownloadString("https://game.example/upload/updater/OldVersion.txt"));
                     WebClient oldWeb = new WebClient();
 
-                    Changes onlineChangeVersion = new Changes(oldWeb.DownloadString("https://game.example/upload/updater/Changes.txt"));
+                    OldVersion onlineOldVersion = new OldVersion(oldWeb.DownloadString("https://game.example/upload/updater/OldVersion.txt"));
+                    WebClient changesWeb = new WebClient();
+
+                    Changes onlineChangeVersion = new Changes(changesWeb.DownloadString("https://game.example/upload/updater/Changes.txt"));
 
                     if (onlineOldVersion.IsDifferentThan(localReadOldVersion) & onlineVersion.IsDifferentThan(localVersion))
                     {
@@ -669,13 +669,13 @@ namespace GameLauncher
 
         private void MinimapButton_Click(object sender, RoutedEventArgs e)
         {
-            WebClient changesWeb = new WebClient();
+            WebClient minimapWeb = new WebClient();
             Status = LauncherStatus.downloadingMinimap;
             minimapZip = Path.Combine(rootPath, "minimap.zip");
-            changesWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadMinimapCompletedCallback);
-            changesWeb.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
+            minimapWeb.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadMinimapCompletedCallback);
+            minimapWeb.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
             stopwatch.Restart();
-            changesWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/minimap/minimap.zip"), minimapZip);
+            minimapWeb.DownloadFileAsync(new Uri("https://game.example/upload/updater/minimap/minimap.zip"), minimapZip);
         }
 
         private void DownloadMinimapCompletedCallback(object sender, AsyncCompletedEventArgs e)
