@@ -364,12 +364,12 @@ namespace GameLauncher
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            string downloadSpeed = e.ProgressPercentage.ToString() + "%";
-            string downloadSpeed2 = $"{((e.BytesReceived / 1024d / 1024d) / stopwatch.Elapsed.TotalSeconds).ToString("0.00")} MB/s";
-            string downloadSpeed3 = Math.Round(e.BytesReceived / 1024.0 / 1024.0).ToString() + " MB";
-            string downloadSpeed4 = Math.Round(e.TotalBytesToReceive / 1024.0 / 1024.0).ToString() + " MB";
-            string downloadSpeed5 = downloadSpeed3 + "/" + downloadSpeed4 + " (" + downloadSpeed + ")" + " @ " + downloadSpeed2;
-            this.label2.Content = downloadSpeed5;
+            string percentage = e.ProgressPercentage.ToString() + "%";
+            string downloadSpeed = $"{((e.BytesReceived / 1024d / 1024d) / stopwatch.Elapsed.TotalSeconds).ToString("0.00")} MB/s";
+            string received = Math.Round(e.BytesReceived / 1024.0 / 1024.0).ToString() + " MB";
+            string total = Math.Round(e.TotalBytesToReceive / 1024.0 / 1024.0).ToString() + " MB";
+            string progressText = received + "/" + total + " (" + percentage + ")" + " @ " + downloadSpeed;
+            this.label2.Content = progressText;
             this.progressBar1.Value = e.ProgressPercentage;
         }
 
