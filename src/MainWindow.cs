@@ -390,30 +390,30 @@ namespace GameLauncher
                 data_no_thingsZip = Path.Combine(rootPath, "data_build_" + onlineVersion + ".zip");
                 otcexe = Path.Combine(rootPath, "LanteZaDX9.exe");
 
-				var getRootFolders = Directory.GetFiles(rootPath);
-                string[] rootFolders = {"d3dcompiler_43.dll", "d3dx9_43.dll", "glew32.dll", "init.lua", "libcrypto.dll", "libcrypto-1_1.dll", "libcurl.dll", "libegl.dll", "libgcc_s_dw2-1.dll", "libglesv2.dll", "libluajit.a", "libssl-1_1.dll", "libstdc++-6.dll", "libwinpthread-1.dll", "openal32.dll", "otclientrc.lua", "zlib.dll", "lantezadx9.exe", "lantezaopengl.exe" };
+                var rootFiles = Directory.GetFiles(rootPath);
+                string[] clientFiles = {"d3dcompiler_43.dll", "d3dx9_43.dll", "glew32.dll", "init.lua", "libcrypto.dll", "libcrypto-1_1.dll", "libcurl.dll", "libegl.dll", "libgcc_s_dw2-1.dll", "libglesv2.dll", "libluajit.a", "libssl-1_1.dll", "libstdc++-6.dll", "libwinpthread-1.dll", "openal32.dll", "otclientrc.lua", "zlib.dll", "lantezadx9.exe", "lantezaopengl.exe" };
 
-                foreach (var rootFolder in getRootFolders)
+                foreach (var rootFile in rootFiles)
                 {
-                    var f = new FileInfo(rootFolder);
-                    var c = f.Name;
+                    var f = new FileInfo(rootFile);
+                    var name = f.Name;
 
-                    if (rootFolders.Contains(c.ToLower()))
+                    if (clientFiles.Contains(name.ToLower()))
                     {
-                        File.Delete(rootFolder);
+                        File.Delete(rootFile);
                     }
                 }
 
-                var updateFolders = Directory.GetDirectories(rootPath);
-                string[] updateFolders2 = { "modules", "data" };
-                foreach (var updateFolder in updateFolders)
+                var rootFolders = Directory.GetDirectories(rootPath);
+                string[] clientFolders = { "modules", "data" };
+                foreach (var rootFolder in rootFolders)
                 {
-                    var f = new DirectoryInfo(updateFolder);
-                    var c = f.Name;
+                    var f = new DirectoryInfo(rootFolder);
+                    var name = f.Name;
 
-                    if (updateFolders2.Contains(c.ToLower()))
+                    if (clientFolders.Contains(name.ToLower()))
                     {
-                        Directory.Delete(updateFolder, true);
+                        Directory.Delete(rootFolder, true);
                     }
                 }
 
