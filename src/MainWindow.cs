@@ -458,7 +458,7 @@ namespace GameLauncher
                     throw e.Error;
                 }
 
-                string onlineVersion = Global.onlineVersion.ToString();
+                string onlineVersion = Global.onlineVersion;
                 modulesZip = Path.Combine(rootPath, "modules_build_" + onlineVersion + ".zip");
 
                 if (Directory.Exists(modulesPath))
@@ -510,7 +510,6 @@ namespace GameLauncher
             {
                 Changes _changeOnline = (Changes)e.UserState;
                 string changes = _changeOnline.ToString();
-                string onlineVersion = Global.onlineVersion.ToString();
                 File.WriteAllText(changesFile, changes);
             }
             catch (Exception ex)
@@ -544,7 +543,7 @@ namespace GameLauncher
                     throw e.Error;
                 }
 
-                string onlineVersion = Global.onlineVersion.ToString();
+                string onlineVersion = Global.onlineVersion;
                 data_no_thingsZip = Path.Combine(rootPath, "data_no_things_build_" + onlineVersion + ".zip");
 
                 if (Directory.Exists(dataPath))
@@ -598,7 +597,7 @@ namespace GameLauncher
                     throw e.Error;
                 }
 
-                string onlineVersion = Global.onlineVersion.ToString();
+                string onlineVersion = Global.onlineVersion;
                 dataThingsZip = Path.Combine(rootPath, "data_things_build_" + onlineVersion + ".zip");
 
                 if (Directory.Exists(dataPath))
@@ -642,7 +641,7 @@ namespace GameLauncher
             if (dx9GameButton.IsChecked == true && File.Exists(gameExeDX9) && Status == LauncherStatus.ready)
             {
                 ProcessStartInfo _info = new ProcessStartInfo(gameExeDX9);
-                _info.WorkingDirectory = Path.Combine(rootPath);
+                _info.WorkingDirectory = rootPath;
                 Process.Start(_info);
                 Close();
             }
@@ -655,7 +654,7 @@ namespace GameLauncher
             if (openGLGameButton.IsChecked == true && File.Exists(gameExeOpenGL) && Status == LauncherStatus.ready)
             {
                 ProcessStartInfo _info2 = new ProcessStartInfo(gameExeOpenGL);
-                _info2.WorkingDirectory = Path.Combine(rootPath);
+                _info2.WorkingDirectory = rootPath;
                 Process.Start(_info2);
                 Close();
                 return;
